@@ -60,7 +60,7 @@ namespace Ui0002
             imgEnableList.Add(new BitmapImage(new Uri("pack://application:,,,/Ui0002;component/Images/field/status_icon_volume_normal.png")));
             imgEnableList.Add(new BitmapImage(new Uri("pack://application:,,,/Ui0002;component/Images/business/status_icon_volume_normal.png")));
             imgDisableList.Add(new BitmapImage(new Uri("pack://application:,,,/Ui0002;component/Images/field/status_icon_volume_disable.png")));
-            imgDisableList.Add(new BitmapImage(new Uri("pack://application:,,,/Ui0002;component/Images/field/status_icon_volume_disable.png")));
+            imgDisableList.Add(new BitmapImage(new Uri("pack://application:,,,/Ui0002;component/Images/business/status_icon_volume_disable.png")));
 
             InitializeComponent();
 
