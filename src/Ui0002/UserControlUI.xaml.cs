@@ -23,6 +23,9 @@ namespace Ui0002
         GCHandle _functionDeviceNotifyGCHandle;
         FunctionNotify _functionDeviceNotify;
         bool _requestActive = false;
+        // Set while the controls are set from the device, so that their handlers do not write
+        // those values back to it.
+        bool _settingFromDevice = false;
 
         private List<ImageSource> imgEnableList = new List<ImageSource>();
         private List<ImageSource> imgDisableList = new List<ImageSource>();
@@ -92,12 +95,14 @@ namespace Ui0002
                 Marshal.GetFunctionPointerForDelegate<FunctionNotify>(_functionVolumeNotify);
                 NativeMethods.RegistDefaultDeviceChanged(_functionDeviceNotify);
                 NativeMethods.RegistEndpointVolumeChanged(_functionVolumeNotify);
+                _bloaded = true;
             }
             catch (Exception)
             {
                 _bloaded = false;
             }
 
+            _settingFromDevice = true;
             try
             {
                 NativeMethods.Active(EDataFlow.eRender);
@@ -113,8 +118,8 @@ namespace Ui0002
                 ChkBox_Mute.IsChecked = false;
                 ChkBox_Mute.IsEnabled = false;
             }
+            _settingFromDevice = false;
            UpdateIconImage();
-           _bloaded = true;
         }
 
         /// <summary>
@@ -154,7 +159,7 @@ namespace Ui0002
                 _SettingChangedEvent(this, e);
             }
             Slider slider = sender as Slider;
-            if (slider != null)
+            if (slider != null && !_settingFromDevice)
             {
                 int volume = 0;
                 try
@@ -182,7 +187,8 @@ namespace Ui0002
                 }
                 catch
                 {
-
+                    // Reads the device back, so the slider shows its level or the failure.
+                    OnNotify();
                 }
             }
 
@@ -212,15 +218,16 @@ namespace Ui0002
             try
             {
                 NativeMethods.GetMute(EDataFlow.eRender, ref _mute);
-                // SetMute is called only when the state differs, so a checkbox set from the
-                // device's own state causes no write.
-                if (mute != _mute)
+                // SetMute is called only when the state differs and the checkbox was not set from
+                // the device, so the device's own state causes no write.
+                if (mute != _mute && !_settingFromDevice)
                 {
                     NativeMethods.SetMute(EDataFlow.eRender, mute);
                 }
             }
             catch (Exception)
             {
+                OnNotify();
             }
         }
 
@@ -253,6 +260,7 @@ namespace Ui0002
         {
             int volume = 0;
             bool mute = false;
+            _settingFromDevice = true;
             try
             {
                 if(_requestActive)
@@ -270,15 +278,14 @@ namespace Ui0002
                 {
                     throw new InvalidOperationException();
                 }
-                // Writing Value raises ValueChanged, which writes the volume and sets the mute box
-                // from it. The comparison avoids that round trip when the level already matches.
+                // Writing Value raises ValueChanged, which only notifies listeners here. The
+                // comparison avoids that when the level already matches.
                 if ((int)Math.Round(Slider_VolumeLevel.Value) != volume)
                 {
                     Slider_VolumeLevel.Value = volume;
                 }
                 Slider_VolumeLevel.IsEnabled = true;
-                // Mute is read after the volume so that the device's mute state overrides the
-                // checkbox value set by the ValueChanged handler.
+                // The mute box is set from the device's own mute state.
                 if (0 != NativeMethods.GetMute(EDataFlow.eRender, ref mute))
                 {
                     throw new InvalidOperationException();
@@ -293,6 +300,7 @@ namespace Ui0002
                 ChkBox_Mute.IsChecked = false;
                 ChkBox_Mute.IsEnabled = false;
             }
+            _settingFromDevice = false;
             UpdateIconImage();
             // Stopping here makes each arming fire only once.
             dispatcherTimer.Stop();
