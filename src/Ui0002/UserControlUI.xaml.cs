@@ -215,12 +215,16 @@ namespace Ui0002
         private void ChangeMute(bool mute)
         {
             bool _mute = false;
+            if (_settingFromDevice)
+            {
+                return;
+            }
             try
             {
                 NativeMethods.GetMute(EDataFlow.eRender, ref _mute);
-                // SetMute is called only when the state differs and the checkbox was not set from
-                // the device, so the device's own state causes no write.
-                if (mute != _mute && !_settingFromDevice)
+                // SetMute is called only when the state differs, so a checkbox set from the
+                // device's own state causes no write.
+                if (mute != _mute)
                 {
                     NativeMethods.SetMute(EDataFlow.eRender, mute);
                 }
