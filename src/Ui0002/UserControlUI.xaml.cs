@@ -18,7 +18,7 @@ namespace Ui0002
         private ICommonControl _CommonCtrl;
 
         private System.Windows.Threading.DispatcherTimer dispatcherTimer;
-        GCHandle _functionVolumeNotifyCCHandle;
+        GCHandle _functionVolumeNotifyGCHandle;
         FunctionNotify _functionVolumeNotify;
         GCHandle _functionDeviceNotifyGCHandle;
         FunctionNotify _functionDeviceNotify;
@@ -91,7 +91,7 @@ namespace Ui0002
                 _functionDeviceNotifyGCHandle = GCHandle.Alloc(_functionDeviceNotify, GCHandleType.Normal);
                 Marshal.GetFunctionPointerForDelegate<FunctionNotify>(_functionDeviceNotify);
                 _functionVolumeNotify = new FunctionNotify(OnNotify);
-                _functionVolumeNotifyCCHandle = GCHandle.Alloc(_functionVolumeNotify, GCHandleType.Normal);
+                _functionVolumeNotifyGCHandle = GCHandle.Alloc(_functionVolumeNotify, GCHandleType.Normal);
                 Marshal.GetFunctionPointerForDelegate<FunctionNotify>(_functionVolumeNotify);
                 NativeMethods.RegistDefaultDeviceChanged(_functionDeviceNotify);
                 NativeMethods.RegistEndpointVolumeChanged(_functionVolumeNotify);
@@ -131,7 +131,7 @@ namespace Ui0002
             NativeMethods.UnregistEndpointVolumeChanged(_functionVolumeNotify);
             NativeMethods.UnregistDefaultDeviceChanged(_functionDeviceNotify);
             _functionDeviceNotifyGCHandle.Free();
-            _functionVolumeNotifyCCHandle.Free();
+            _functionVolumeNotifyGCHandle.Free();
         }
 
         private event SettingChangedEventHandler _SettingChangedEvent;
