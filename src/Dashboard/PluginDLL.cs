@@ -53,15 +53,15 @@ namespace Dashboard
 
             _DLLInfo = new ItemDLLInfo();
 
-            CommonControl _commonCtrl = new  CommonControl();
+            CommonControl commonCtrl = new CommonControl();
 
-            _DLLInfo.Initialized = _commonCtrl.Load(DllFilePath, ref GlobalDataContext);
+            _DLLInfo.Initialized = commonCtrl.Load(DllFilePath, ref GlobalDataContext);
 
             if (_DLLInfo.Initialized)
             {
-                _DLLInfo.ItemName = _commonCtrl.ItemName();
+                _DLLInfo.ItemName = commonCtrl.ItemName();
 
-                _Control = new Ui0002.UserControlUI(_commonCtrl);
+                _Control = new Ui0002.UserControlUI(commonCtrl);
 
                 // When the control reports failure, Panel stays unset while Initialized may still
                 // be true.

@@ -214,17 +214,17 @@ namespace Ui0002
 
         private void ChangeMute(bool mute)
         {
-            bool _mute = false;
+            bool deviceMute = false;
             if (_settingFromDevice)
             {
                 return;
             }
             try
             {
-                NativeMethods.GetMute(EDataFlow.eRender, ref _mute);
+                NativeMethods.GetMute(EDataFlow.eRender, ref deviceMute);
                 // SetMute is called only when the state differs, so a checkbox set from the
                 // device's own state causes no write.
-                if (mute != _mute)
+                if (mute != deviceMute)
                 {
                     NativeMethods.SetMute(EDataFlow.eRender, mute);
                 }
