@@ -89,10 +89,8 @@ namespace Ui0002
                 // The handle keeps the delegate reachable while native code holds its function
                 // pointer. It is freed only in the finalizer, after unregistering.
                 _functionDeviceNotifyGCHandle = GCHandle.Alloc(_functionDeviceNotify, GCHandleType.Normal);
-                Marshal.GetFunctionPointerForDelegate<FunctionNotify>(_functionDeviceNotify);
                 _functionVolumeNotify = new FunctionNotify(OnNotify);
                 _functionVolumeNotifyGCHandle = GCHandle.Alloc(_functionVolumeNotify, GCHandleType.Normal);
-                Marshal.GetFunctionPointerForDelegate<FunctionNotify>(_functionVolumeNotify);
                 NativeMethods.RegistDefaultDeviceChanged(_functionDeviceNotify);
                 NativeMethods.RegistEndpointVolumeChanged(_functionVolumeNotify);
                 _bloaded = true;
