@@ -117,7 +117,7 @@ namespace Ui0002
                 ChkBox_Mute.IsEnabled = false;
             }
             _settingFromDevice = false;
-           UpdateIconImage();
+            UpdateIconImage();
         }
 
         /// <summary>
