@@ -26,8 +26,6 @@ namespace Dashboard
         {
             // 各種情報を保持する
             _DllFilePath = aDllFilePath;
-            // The folder and title are joined with no separator added, so folder "Controls\" and
-            // title "Item" give "Controls\Item".
             _DashboardDataContext = aDashboardDataContext;
 
             //文字列リソースからアイテム名を取得する
@@ -37,6 +35,8 @@ namespace Dashboard
             AssemblyTitleAttribute title = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
 
             // モジュールのタイトルをフルパスにするならこの変数は必要
+            // The folder and title are joined with no separator added, so folder "Controls\" and
+            // title "Item" give "Controls\Item".
             _DllControlPath = string.Format("{0}{1}", _DashboardDataContext.ControlFolderPath, title.Title);
 
             return true;
