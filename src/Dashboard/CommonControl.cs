@@ -32,7 +32,7 @@ namespace Dashboard
             _ItemName = Ui0002.Properties.Resources.ItemName;
 
             // アセンブリからアセンブリのタイトルを取得する
-            AssemblyTitleAttribute title = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            AssemblyTitleAttribute title = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
 
             // モジュールのタイトルをフルパスにするならこの変数は必要
             // The folder and title are joined with no separator added, so folder "Controls\" and
